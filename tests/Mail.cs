@@ -12,6 +12,12 @@ namespace Tests
     {
         public static readonly string Dir = Environment.GetEnvironmentVariable("MAIL_DIR") ?? "/var/tmp/backend-mail";
 
+        /// <summary>A built program or library beside the tests.</summary>
+        public static string Built(string file)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+        }
+
         public static string Unique(string text)
         {
             return text + " " + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -7,7 +7,7 @@ namespace Tests
 {
     public class SendEmailTests
     {
-        static readonly string Exe = typeof(SendEmail.Email).Assembly.Location;
+        static readonly string Exe = Mail.Built("SendEmail.exe");
 
         [Fact]
         public void SendsAnHtmlMailWithItsAttachment()

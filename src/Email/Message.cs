@@ -159,6 +159,7 @@ namespace Email
                         {
                             Attachment atchmnt = new Attachment(tempFiledata, "application/octet-stream")
                             {
+                                Name = fa.Name,
                                 ContentDisposition =
                                 {
                                     FileName = fa.Name,
