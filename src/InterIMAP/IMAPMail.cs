@@ -14,6 +14,7 @@ using InterIMAP.Localizations;
 using InterIMAP.Database;
 using InterIMAP.Synchronous;
 using InterIMAP.Modules;
+using Message = InterIMAP.Modules.Message;
 
 using MediaPortal.Dialogs;
 using MediaPortal.GUI.Library;
@@ -267,7 +268,7 @@ namespace InterIMAP
                         // tags are stripped.
                         if (msg.BodyParts.Count > 0)
                         {
-                            Regex reg = new Regex("(\\=([0-9A-F][0-9A-F]))", RegexOptions.IgnoreCase);
+                            Regex reg = new Regex("(\\=([0-9A-F][0-9A-F]))+", RegexOptions.IgnoreCase);
                             string rep = reg.Replace(msg.BodyParts[0].TextData, new MatchEvaluator(HexDecoderEvaluator));
                             string msgBody = rep.Replace("=\r\n", "");
 
@@ -837,9 +838,9 @@ namespace InterIMAP
         }
 
         /// <summary>
-        /// Decodes RFC 2047 encoded words one at a time from the front of the string. Text before
-        /// or between encoded words is not matched at the start, so the first plain part ends the
-        /// loop and returns what has been decoded so far, or the original string if nothing was.
+        /// Decodes RFC 2047 encoded words one at a time. Text before, between and after them is
+        /// kept, except the white space that only separates two encoded words; a string without
+        /// any comes back as it is.
         /// </summary>
         private string DecodeMime(string mimeString)
         {
@@ -855,6 +856,10 @@ namespace InterIMAP
                     Match m = Regex.Match(s, @"=\?(?<charset>.*?)\?(?<encoding>[qQbB])\?(?<value>.*?)\?=");
                     if (m.Success)
                     {
+                        if (buffer == "" || s.Substring(0, m.Index).Trim() != "")
+                        {
+                            buffer += s.Substring(0, m.Index);
+                        }
                         // The charset is stored in a field so HexDecoderEvaluator can use it for
                         // Q-encoding; it stays set for later calls, including body decoding in
                         // GetMessage.
@@ -870,14 +875,12 @@ namespace InterIMAP
                         }
                         else if (enc.ToLower().Equals("q"))
                         {
-                            Regex reg = new Regex("(\\=([0-9A-F][0-9A-F]))", RegexOptions.IgnoreCase);
-                            string rep = reg.Replace(mime, new MatchEvaluator(HexDecoderEvaluator));
+                            Regex reg = new Regex("(\\=([0-9A-F][0-9A-F]))+", RegexOptions.IgnoreCase);
+                            // In Q-encoding an underscore stands for a space; an encoded =5F stays
+                            // an underscore.
+                            string rep = reg.Replace(mime.Replace('_', ' '), new MatchEvaluator(HexDecoderEvaluator));
 
                             buffer += rep;
-                            // In Q-encoding an underscore stands for a space. The replace runs
-                            // over the whole buffer, so underscores already decoded from earlier
-                            // words are also turned into spaces.
-                            buffer = buffer.Replace('_', ' ');
                         }
                         else
                         {
@@ -890,15 +893,14 @@ namespace InterIMAP
                                 return mimeString;
                             }
                         }
-                        // Skips by the match length counted from the start of s; correct only when
-                        // the match begins at index 0.
-                        s = s.Substring(m.Length);
+                        // Goes on after the encoded word.
+                        s = s.Substring(m.Index + m.Length);
                     }
                     else
                     {
                         if (buffer != "")
                         {
-                            return buffer;
+                            return buffer + s;
                         }
                         else
                         {
@@ -916,15 +918,14 @@ namespace InterIMAP
         }
 
         /// <summary>
-        /// Turns one "=XX" escape into a single decoded byte. Multi-byte characters are decoded
-        /// byte by byte, so characters in multi-byte charsets such as UTF-8 do not come out whole.
+        /// Turns a run of "=XX" escapes into its bytes and decodes them together, so characters of
+        /// several bytes in charsets such as UTF-8 come out whole.
         /// </summary>
         private string HexDecoderEvaluator(Match m)
         {
-            string hex = m.Groups[2].Value;
-            int iHex = Convert.ToInt32(hex, 16);
-            System.Byte[] ba = new Byte[1];
-            ba[0] = Convert.ToByte(iHex);
+            System.Byte[] ba = new Byte[m.Groups[2].Captures.Count];
+            for (int i = 0; i < ba.Length; i++)
+            { ba[i] = Convert.ToByte(m.Groups[2].Captures[i].Value, 16); }
 
             if (_charSet == "")
             { return Encoding.ASCII.GetString(ba); }
