@@ -15,7 +15,7 @@ namespace Tests
         /// <summary>A built program or library beside the tests.</summary>
         public static string Built(string file)
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+            return Path.Combine(Path.GetDirectoryName(new Uri(typeof(Mail).Assembly.CodeBase).LocalPath), file);
         }
 
         public static string Unique(string text)

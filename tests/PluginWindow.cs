@@ -69,6 +69,11 @@ namespace Tests
 
         public void Dispose()
         {
+            // The mail check is ended before DeInit aborts its thread: Mono can crash when it
+            // later finalizes a thread that was aborted while it woke up.
+            Window.msgProcessor.shouldStop = true;
+            Window.msgThread.Interrupt();
+            Window.msgThread.Join(10000);
             Window.PageDestroy(0);
             Window.DeInit();
         }
