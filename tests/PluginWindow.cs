@@ -23,16 +23,11 @@ namespace Tests
             GUIGraphicsContext.Skin = Mail.Built("skin");
             GUIPropertyManager.SetProperty("#newEmail", "");
             Window = new IMAPMail();
-            Assert(Window.Init());
+            Xunit.Assert.True(Window.Init(), "the skin did not load");
             // The first round of the mail check ends by setting #newEmail.
             for (int i = 0; i < 300 && GUIPropertyManager.GetProperty("#newEmail") == ""; i++)
                 System.Threading.Thread.Sleep(100);
             Window.PageLoad();
-        }
-
-        static void Assert(bool loaded)
-        {
-            Xunit.Assert.True(loaded, "the skin did not load");
         }
 
         /// <summary>
