@@ -60,8 +60,12 @@ namespace Tests
                 Assert.Equal("Sender 1", GUIPropertyManager.GetProperty("#detailfrom"));
                 Assert.Equal("first body", GUIPropertyManager.GetProperty("#detailsummary").Trim());
                 Assert.Equal(new[] { "One" }, mailbox.Subjects(mailbox.Client.Inbox, SearchQuery.Seen));
+                Assert.Equal("2 new messages", GUIPropertyManager.GetProperty("#newEmail"));
 
                 window.Key("MOVE_UP");
+                window.Key("CONTEXT_MENU", "6");
+                Assert.Equal(new[] { "One", "Two" }, mailbox.Subjects(mailbox.Client.Inbox, SearchQuery.Seen));
+                Assert.Equal("1 new messages", GUIPropertyManager.GetProperty("#newEmail"));
                 window.Key("KEY_PRESSED");
                 Assert.Equal(new[] { "One", "Three" }, mailbox.Subjects(mailbox.Client.Inbox));
 

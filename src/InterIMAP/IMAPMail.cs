@@ -441,6 +441,7 @@ namespace InterIMAP
                         if (iUn == _msgColl[i].Uid)
                         {
                             lItem.IsPlayed = true;
+                            lItem.IconImage = "new_mail.png";
                             _msgColl[i].MarkAsUnRead();
                         }
                     }
