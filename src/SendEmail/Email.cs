@@ -12,10 +12,12 @@ namespace SendEmail
         /// </summary>
         public static void emailsend(string txtfrom, string txtpassword, string txtto, string txttitle, string txtmessage, string file)
         {
+           MailMessage mail = null;
+           SmtpClient SmtpServer = null;
            try
             {
-                MailMessage mail = new System.Net.Mail.MailMessage();
-                SmtpClient SmtpServer = new SmtpClient("smtp.gmail.com");
+                mail = new System.Net.Mail.MailMessage();
+                SmtpServer = new SmtpClient("smtp.gmail.com");
                 mail.From = new MailAddress(txtfrom);
                 mail.To.Add(txtto);
                 mail.Subject = txttitle;
@@ -59,6 +61,13 @@ namespace SendEmail
                 Console.ForegroundColor = ConsoleColor.Yellow;
                 Console.WriteLine("\n" + ex.Message);
                 Console.ResetColor();
+            }
+            finally
+            {
+                // Disposing the message closes the attachment's file; the client closes its
+                // connection.
+                if (mail != null) mail.Dispose();
+                if (SmtpServer != null) SmtpServer.Dispose();
             }
 
             
