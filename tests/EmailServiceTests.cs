@@ -113,7 +113,22 @@ namespace Tests
                 parts[i].Content.DecodeTo(content);
                 Assert.Equal(files[i].Content, content.ToArray());
             }
-            Assert.Empty(Directory.GetFiles(Directory.GetDirectories(_host.Folder, "*temp*").Single()));
+            string temp = Directory.GetDirectories(_host.Folder, "*temp*").Single();
+            Assert.Empty(Directory.GetFiles(temp));
+
+            // A temporary folder where no file can be made, as on a full disk, fails the send.
+            Directory.Delete(temp);
+            Process.Start("ln", "-s /proc/self/fdinfo \"" + temp + "\\\"").WaitForExit();
+            try
+            {
+                subject = Mail.Unique("service");
+                Assert.StartsWith("Error: ", _host.Client().SendEmailWithMultipleCCWithAttachedFile("to@example.com", "", subject, "body", false, files));
+                Assert.Null(Mail.Delivered(subject, 2));
+            }
+            finally
+            {
+                File.Delete(temp);
+            }
         }
 
         [Fact]

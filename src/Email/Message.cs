@@ -32,14 +32,13 @@ namespace Email
 
         private string SendEmailInternal(string To, string ccc, string Subject, string MailBody, bool isBodyHtml, bool multipleCC = false)
         {
-            SmtpClient smtpClient = new SmtpClient(SMTPSERVER, Port)
+            using (SmtpClient smtpClient = new SmtpClient(SMTPSERVER, Port)
             {
                 Credentials = new NetworkCredential(Email_ID, Email_Password),
                 UseDefaultCredentials = false,
                 DeliveryMethod = SmtpDeliveryMethod.Network,
                 EnableSsl = true
-            };
-
+            })
             using (var mailMessage = new MailMessage())
             {
                 mailMessage.From = new MailAddress(Email_ID);
@@ -115,14 +114,13 @@ namespace Email
                 Directory.CreateDirectory(TEMP_FOLDER);
             }
 
-            SmtpClient smtpClient = new SmtpClient(SMTPSERVER, Port)
+            using (SmtpClient smtpClient = new SmtpClient(SMTPSERVER, Port)
             {
                 Credentials = new NetworkCredential(Email_ID, Email_Password),
                 UseDefaultCredentials = false,
                 DeliveryMethod = SmtpDeliveryMethod.Network,
                 EnableSsl = true
-            };
-
+            })
             using (var mailMessage = new MailMessage())
             {
                 mailMessage.From = new MailAddress(Email_ID);
@@ -168,6 +166,14 @@ namespace Email
                             };
                             mailMessage.Attachments.Add(atchmnt);
                             tempFiles.Add(tempFiledata);
+                        }
+                        else
+                        {
+                            // A file that could not be written fails the send instead of leaving
+                            // the attachment out.
+                            mailMessage.Attachments.Dispose();
+                            DeleteTempFiles(tempFiles);
+                            return "Error: the attachment " + fa.Name + " could not be written to " + TEMP_FOLDER;
                         }
                     }
                 }
