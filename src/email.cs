@@ -47,7 +47,8 @@ public class email : BaseNetLogic
             EnableSsl = true,
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
-            Credentials = new NetworkCredential(fromEmail.Address, "abcd abcd abcd abcd")
+            // The account's password is a setting of the project, not part of the code.
+            Credentials = new NetworkCredential(fromEmail.Address, (string)Project.Current.GetVariable("Model/EmailPassword").Value)
         };
         var bodyAtachmentDescription = "Rockwell Automation - FT Optix\n\n" + mailBody;
         string mailTank = "\n\n TANK STATUS:";
@@ -83,6 +84,11 @@ public class email : BaseNetLogic
         catch (Exception ex)
         {
             Log.Error("Error while sending message " + mailSubject + ", please try again. " + ex.Message);
+        }
+        finally
+        {
+            message.Dispose();
+            smtp.Dispose();
         }
     }
 }

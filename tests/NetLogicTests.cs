@@ -16,6 +16,7 @@ namespace Tests
             Project.Current.GetVariable("Model/PumpOK").Value = new UAValue("OK");
             Project.Current.GetVariable("Model/ValveOK").Value = new UAValue("Closed");
             Project.Current.GetVariable("Model/Testing").Value = new UAValue("Yes");
+            Project.Current.GetVariable("Model/EmailPassword").Value = new UAValue("secret");
             TextWriter console = Console.Out;
             var log = new StringWriter();
             Console.SetOut(log);

@@ -1,6 +1,8 @@
-// Stand-in for the FT Optix host's part: sets the four model variables, creates the project's
-// email NetLogic and calls its exported SendEmail.
+// Stand-in for the FT Optix host's part: sets the four model variables and the mail account's
+// password from the setting EmailPassword in Example.exe.config, creates the project's email
+// NetLogic and calls its exported SendEmail.
 using System;
+using System.Configuration;
 using FTOptix.HMIProject;
 using UAManagedCore;
 
@@ -17,6 +19,7 @@ public static class Program
         Project.Current.GetVariable("Model/PumpOK").Value = new UAValue(args[4]);
         Project.Current.GetVariable("Model/ValveOK").Value = new UAValue(args[5]);
         Project.Current.GetVariable("Model/Testing").Value = new UAValue(args[6]);
+        Project.Current.GetVariable("Model/EmailPassword").Value = new UAValue(ConfigurationManager.AppSettings["EmailPassword"]);
         new email().SendEmail(args[0], args[1], args[2]);
         return 0;
     }
