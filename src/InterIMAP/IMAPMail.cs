@@ -261,7 +261,7 @@ namespace InterIMAP
                         GUIPropertyManager.SetProperty("#subject", DecodeMime(msg.Subject));
                         GUIPropertyManager.SetProperty("#detaildate", msg.Date.ToShortDateString() + " " + msg.Date.ToShortTimeString());
                         foreach (IMAPMailAddress strAddress in msg.From)
-                        { GUIPropertyManager.SetProperty("#detailfrom", (DecodeMime(strAddress.DisplayName) ?? DecodeMime(strAddress.Address))); }
+                        { GUIPropertyManager.SetProperty("#detailfrom", (DecodeMime(strAddress.DisplayName) != "") ? DecodeMime(strAddress.DisplayName) : DecodeMime(strAddress.Address)); }
 
                         // Only the first body part is shown. Quoted-printable escapes are decoded
                         // and soft line breaks of the form "=" followed by CRLF are joined before
@@ -390,9 +390,9 @@ namespace InterIMAP
                     {
                         if (_msgColl[j].Uid < _msgColl[j + 1].Uid)
                         {
-                            int iTemp = _msgColl[j].Uid;
-                            _msgColl[j].Uid = _msgColl[j + 1].Uid;
-                            _msgColl[j + 1].Uid = iTemp;
+                            IMAPMessage mTemp = _msgColl[j];
+                            _msgColl[j] = _msgColl[j + 1];
+                            _msgColl[j + 1] = mTemp;
                         }
                     }
                 }
@@ -732,12 +732,13 @@ namespace InterIMAP
                                     try
                                     {
                                         IMAPMessage msg = _iFolderSingle.GetMessageByID(lstMessages.SelectedListItem.ItemId);
+                                        bool bWasNew = lstMessages.SelectedListItem.IconImage == "new_mail.png";
 
                                         _iFolderSingle.DeleteMessage(msg);
                                         lstMessages.RemoveItem(lstMessages.SelectedListItemIndex);
                                         for (int i = 0; i < msgProcessor.iIMAPMailbox.Count; i++)
                                         {
-                                            if (msgProcessor.iIMAPMailbox[i] == _data.AccountId)
+                                            if (bWasNew && msgProcessor.iIMAPMailbox[i] == _data.AccountId)
                                             { msgProcessor.iIMAPMailCount[i]--; }
                                         }
                                     }
@@ -1325,6 +1326,7 @@ namespace InterIMAP
 
             strAccounts = _data.GetAccounts();
             int iNewMail = 0;
+            int iCurrentAccount = _data.AccountId;
 
             for (int i = 0; i < strAccounts.Count; i++)
             {
@@ -1363,7 +1365,9 @@ namespace InterIMAP
             
             dlg.DoModal(GetID);
 
-            if (dlg.SelectedId == -1) return;
+            // The loop above loaded each listed account in turn; a cancel goes back to the one
+            // shown.
+            if (dlg.SelectedId == -1) { _data.GetAccount(iCurrentAccount); return; }
 
             lstAccountFolders.Clear();
             try

@@ -697,9 +697,9 @@ namespace InterIMAP.Database
 		{
             string strSQL;
             // A message counts as a duplicate when the sender address, the date text and the
-            // account all match. The Date is formatted the same way here as in the insert below,
-            // so the two strings agree.
-            strSQL = "select msgId from popmessages where strFromAddress = '" + EscapeSql(FromAddress) + "' and strDate = '" + Date +"' and iAccount = " + iAccount;
+            // account all match. The address is cleaned and the Date formatted the same way here
+            // as in the insert below, so the strings agree.
+            strSQL = "select msgId from popmessages where strFromAddress = '" + EscapeSql(CleanInput(FromAddress)) + "' and strDate = '" + Date +"' and iAccount = " + iAccount;
             SQLiteResultSet results = m_db.Execute(strSQL);
             if (results.Rows.Count > 0)
             {
