@@ -485,8 +485,7 @@ namespace InterIMAP
         
         public void item_OnItemSelected(GUIListItem item, GUIControl parent)
         {
-            Message msg = new Message();
-            msg = (Message)item.TVTag;
+            Message msg = (Message)item.TVTag;
 
             GUIPropertyManager.SetProperty("#emailSubject", msg.Subject);
             GUIPropertyManager.SetProperty("#emailFrom", msg.From);
@@ -497,8 +496,7 @@ namespace InterIMAP
         private void SetFirst(GUIListItem lItem)
         {
             //Puts the headline details into the correct attributes for displaying on the skin
-            Message msg = new Message();
-            msg = (Message)lItem.TVTag;
+            Message msg = (Message)lItem.TVTag;
 
             GUIPropertyManager.SetProperty("#emailSubject", msg.Subject);
             GUIPropertyManager.SetProperty("#emailFrom", msg.From);
@@ -755,8 +753,7 @@ namespace InterIMAP
                     // from the selected item's TVTag, which must be a Message or the cast throws
                     // into the catch.
                     case (MediaPortal.GUI.Library.Action.ActionType)2001:
-                        Message mSel = new Message();
-                        mSel = (Message)lstMessages.SelectedListItem.TVTag;
+                        Message mSel = (Message)lstMessages.SelectedListItem.TVTag;
 
                         GUIPropertyManager.SetProperty("#emailSubject", mSel.Subject);
                         GUIPropertyManager.SetProperty("#emailFrom", mSel.From);
@@ -777,7 +774,7 @@ namespace InterIMAP
 
         private void GetStringFromKeyboard(ref string strLine)
         {
-            VirtualKeyboard keyboard = (VirtualKeyboard)GUIWindowManager.GetWindow(1002);
+            VirtualKeyboard keyboard = (VirtualKeyboard)GUIWindowManager.GetWindow((int)GUIWindow.Window.WINDOW_VIRTUAL_KEYBOARD);
 
             if (keyboard == null) return;
 
