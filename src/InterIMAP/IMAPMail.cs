@@ -152,9 +152,9 @@ namespace InterIMAP
                         break;
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Info("eMail:Init: IMAP eMail PageLoad Error: " + ping.Message);
+                Log.Info("eMail:Init: IMAP eMail PageLoad Error: " + ex.Message);
             }
 
             GUIPropertyManager.SetProperty("#account", _data.FriendlyName);
@@ -323,9 +323,9 @@ namespace InterIMAP
                 // does not decrement the counters again.
                 lstMessages.SelectedListItem.IconImage = "";
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Info("eMail:GetMessage: Error" + ping.Message);
+                Log.Info("eMail:GetMessage: Error" + ex.Message);
             }
 
         }
@@ -471,9 +471,9 @@ namespace InterIMAP
                 }
                 ShowAlert();
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Error("eMail:GetMessages: Error " + ping.Message);
+                Log.Error("eMail:GetMessages: Error " + ex.Message);
             }
 
             // Set even when loading failed, so later menu actions act on the folder last asked
@@ -645,9 +645,9 @@ namespace InterIMAP
 
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Info("eMail:SearchMessages: Error " + ping.Message);
+                Log.Info("eMail:SearchMessages: Error " + ex.Message);
             }
             lstMessages.Focus = true;
             lstAccountFolders.Focus = false;
@@ -721,9 +721,9 @@ namespace InterIMAP
                                         _data.PopDeleteMsg(lstMessages.SelectedListItem.ItemId);
                                         lstMessages.RemoveItem(lstMessages.SelectedListItemIndex);
                                     }
-                                    catch (Exception pop)
+                                    catch (Exception ex)
                                     {
-                                        Log.Info("eMail:ShoweMailMessageOptions: Error " + pop.Message);
+                                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                                     }
                                     break;
                                 case "IMAP":
@@ -740,9 +740,9 @@ namespace InterIMAP
                                             { msgProcessor.iIMAPMailCount[i]--; }
                                         }
                                     }
-                                    catch (Exception ping)
+                                    catch (Exception ex)
                                     {
-                                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ping.Message);
+                                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                                     }
                                     break;
                             }
@@ -766,9 +766,9 @@ namespace InterIMAP
                         break;
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Error("eMail:OnAction: Error " + ping.Message);
+                Log.Error("eMail:OnAction: Error " + ex.Message);
             }
         }
 
@@ -815,7 +815,7 @@ namespace InterIMAP
         {
             char[] buffer = new char[str.Length];
             int index = 0;
-            int test = 0;
+            int i = 0;
             foreach (char c in str)
             {
                 if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') ||
@@ -826,12 +826,12 @@ namespace InterIMAP
                     buffer[index] = c;
                     index++;
                 }
-                else if ((str[test].ToString() == "\r") || (str[test].ToString() == "\n"))
+                else if ((str[i].ToString() == "\r") || (str[i].ToString() == "\n"))
                 {
                     buffer[index] = c;
                     index++;
                 }
-                test++;
+                i++;
             }
             return new string(buffer, 0, index);
         }
@@ -908,9 +908,9 @@ namespace InterIMAP
                     }
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Error("eMail:DecodeMime: Error " + ping.Message);
+                Log.Error("eMail:DecodeMime: Error " + ex.Message);
             }
 
             return buffer;
@@ -1002,9 +1002,9 @@ namespace InterIMAP
 
                         ClearMessage();
                     }
-                    catch (Exception ping)
+                    catch (Exception ex)
                     {
-                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ping.Message);
+                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                     }
                     break;
                 case 6: //Mark Message as Read
@@ -1032,9 +1032,9 @@ namespace InterIMAP
                             ShowAlert();
                         }
                     }
-                    catch (Exception ping)
+                    catch (Exception ex)
                     {
-                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ping.Message);
+                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                     }
                     break;
                 case 7: //Mark Message as UnRead
@@ -1060,9 +1060,9 @@ namespace InterIMAP
                             lstMessages.SelectedListItem.IconImage = "new_mail.png";
                         }
                     }
-                    catch (Exception ping)
+                    catch (Exception ex)
                     {
-                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ping.Message);
+                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                     }
                     break;
                 case 8: //Mark all Messages as Read
@@ -1171,9 +1171,9 @@ namespace InterIMAP
                             _data.PopDeleteMsg(lstMessages.SelectedListItem.ItemId);
                             lstMessages.RemoveItem(lstMessages.SelectedListItemIndex);
                         }
-                        catch (Exception pop)
+                        catch (Exception ex)
                         {
-                            Log.Info("eMail:ShoweMailMessageOptions: Error " + pop.Message);
+                            Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                         }
                     }
                     else
@@ -1190,9 +1190,9 @@ namespace InterIMAP
                             _data.PopUnDeleteMsg(lstMessages.SelectedListItem.ItemId);
                             lstMessages.RemoveItem(lstMessages.SelectedListItemIndex);
                         }
-                        catch (Exception pop)
+                        catch (Exception ex)
                         {
-                            Log.Info("eMail:ShoweMailMessageOptions: Error " + pop.Message);
+                            Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                         }
                     }
                     ClearMessage();
@@ -1207,9 +1207,9 @@ namespace InterIMAP
                             ClearMessage();
                         }
                     }
-                    catch (Exception pop)
+                    catch (Exception ex)
                     {
-                        Log.Info("eMail:ShoweMailMessageOptions: Error " + pop.Message);
+                        Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                     }
                     break;
                 case 4: //Mark Message as Read
@@ -1260,9 +1260,9 @@ namespace InterIMAP
                             _data.PopDeleteMsg(_currentAccountId.ToString());
                             lstMessages.Clear();
                         }
-                        catch (Exception pop)
+                        catch (Exception ex)
                         {
-                            Log.Info("eMail:ShoweMailMessageOptions: Error " + pop.Message);
+                            Log.Info("eMail:ShoweMailMessageOptions: Error " + ex.Message);
                         }
                     }
                     break;
@@ -1421,9 +1421,9 @@ namespace InterIMAP
                     PostPopMessages(Localization.Inbox);
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Info("eMail:ShowAccountOptions: Error " + ping.Message);
+                Log.Info("eMail:ShowAccountOptions: Error " + ex.Message);
             }
 
             GUIPropertyManager.SetProperty("#account", _data.FriendlyName);
@@ -1507,9 +1507,9 @@ namespace InterIMAP
                     }
                 }
             }
-            catch (Exception ping)
+            catch (Exception ex)
             {
-                Log.Info("eMail:ShowMoveCopyMessage: Error " + ping.Message);
+                Log.Info("eMail:ShowMoveCopyMessage: Error " + ex.Message);
             }
         }
 
